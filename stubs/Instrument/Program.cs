@@ -171,6 +171,8 @@ namespace PellaRa.LineGene.Instrument
             var reply = new PacketSerializer();
             string name = ((ProtocolTypes)packet.Command).ToString();
             string values;
+            // What the instrument sends after its reply, if anything.
+            Action then = null;
             switch ((ProtocolTypes)packet.Command)
             {
                 case ProtocolTypes.Connect:
@@ -220,14 +222,8 @@ namespace PellaRa.LineGene.Instrument
                     reply.WriteBytes(new byte[2]);
                     break;
                 case ProtocolTypes.StartRun:
-                    bool started = StartRun(out values);
-                    Send(packet.Command, new[] { (byte)(started ? 1 : 0) });
-                    Print(name, values);
-                    if (started)
-                        new Thread(Run) { IsBackground = true }.Start();
-                    else if (values.EndsWith("no stage kept"))
-                        SendFault(InstrumentFaltType.NoRunStage);
-                    return;
+                    then = StartRun(reply, out values);
+                    break;
                 case ProtocolTypes.StopRun:
                 case ProtocolTypes.SkipCurrentRunStage:
                 case ProtocolTypes.PlusAndMinusCycle:
@@ -243,18 +239,16 @@ namespace PellaRa.LineGene.Instrument
                         _stop |= _running;
                     }
                     values = "cover open" + (wasRunning ? ", run ends" : "");
-                    Send(packet.Command, new byte[2]);
-                    Print(name, values);
+                    reply.WriteBytes(new byte[2]);
                     if (wasRunning)
-                        SendFault(InstrumentFaltType.CoverOpenedDuringRun);
-                    return;
+                        then = () => SendFault(InstrumentFaltType.CoverOpenedDuringRun);
+                    break;
                 case ProtocolTypes.AdjustXAxis:
                     int selected = packet.Body[0] | (packet.Body[1] << 4);
                     values = "channels mask " + selected;
-                    Send(packet.Command, new byte[2]);
-                    Print(name, values);
-                    SendOrigin(selected);
-                    return;
+                    reply.WriteBytes(new byte[2]);
+                    then = () => SendOrigin(selected);
+                    break;
                 case ProtocolTypes.SetSerialNo:
                     _serialNo = d.ReadString(12);
                     values = "serialNo=" + _serialNo;
@@ -367,6 +361,7 @@ namespace PellaRa.LineGene.Instrument
             }
             Print(name, values);
             Send(packet.Command, reply.GetSerializedData());
+            then?.Invoke();
         }
 
         private FileTransfer FileFor(char command)
@@ -429,14 +424,25 @@ namespace PellaRa.LineGene.Instrument
             return $"stage={stage.Index} cycles={stage.CycleCount} mode={mode} steps={string.Join(" ", steps)}";
         }
 
-        private bool StartRun(out string values)
+        /// <summary>
+        /// Writes 1 when the run starts, else 0; returns what follows the reply: the run, or the
+        /// fault for a start with no stage kept.
+        /// </summary>
+        private Action StartRun(PacketSerializer reply, out string values)
         {
             lock (_lock)
             {
-                if (_running || _stages.Count == 0)
+                if (_running)
                 {
-                    values = "not started: " + (_running ? "a run goes on" : "no stage kept");
-                    return false;
+                    values = "not started: a run goes on";
+                    reply.WriteByte(0);
+                    return null;
+                }
+                if (_stages.Count == 0)
+                {
+                    values = "not started: no stage kept";
+                    reply.WriteByte(0);
+                    return () => SendFault(InstrumentFaltType.NoRunStage);
                 }
                 // The program is used up by the run: the PC sends it again before the next one.
                 _runStages = _stages.Values.ToList();
@@ -445,7 +451,8 @@ namespace PellaRa.LineGene.Instrument
                 _stop = false;
                 _coverOpen = false;
                 values = $"run of stages {string.Join(",", _runStages.Select(x => x.Index))}";
-                return true;
+                reply.WriteByte(1);
+                return () => new Thread(Run) { IsBackground = true }.Start();
             }
         }
 
