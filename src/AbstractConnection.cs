@@ -36,7 +36,8 @@ namespace PellaRa.LineGene.Communications
         {
             // A send for another command waits while a reply-awaited request is outstanding; a
             // send for the same command goes straight through.
-            while (_needReplySendingPacket != null && _needReplySendingPacket.Command != packet.Command)
+            // The slot is read once, as another thread may release it between two reads.
+            while ((_needReplySendingPacket?.Command ?? packet.Command) != packet.Command)
                 Thread.Sleep(10);
             lock (_sendLockObj)
             {
@@ -68,11 +69,11 @@ namespace PellaRa.LineGene.Communications
         /// </summary>
         public Packet SendThenWaitReply(Packet packet,int maxSendTimes=-1)
         {
-            while (_needReplySendingPacket != null)
+            // The pending slot is claimed atomically, so two callers cannot both take it.
+            while (Interlocked.CompareExchange(ref _needReplySendingPacket, packet, null) != null)
                 Thread.Sleep(10);
             try
             {
-                _needReplySendingPacket = packet;
                 // Drops stale replies with this command so an earlier answer is not taken for the
                 // reply to this request.
                 Receiver.RemovePackets(x => x.Command == packet.Command);

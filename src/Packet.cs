@@ -133,10 +133,10 @@ namespace PellaRa.LineGene.Communications
                 if (_dataLength > 0
                     && _receivedBytes.Count >= _dataLength + DataLengthByteCount + 5)
                 {
-                    // At most one packet is taken out per Write; bytes of a later frame stay until
-                    // the next Write call.
                     ReceivedBytesToReceivedPacket();
                     _dataLength = 0;
+                    // Takes out any further frame already in the buffer.
+                    Write(new byte[0]);
                 }
             }
         }

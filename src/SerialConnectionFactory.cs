@@ -71,7 +71,7 @@ namespace PellaRa.LineGene.Communications
                         logger.Debug("open {0}, error:{1}", port, ex.Message);
                     }
                 }
-                conn.ReadTimeoutMillseconds = 500;
+                conn.ReadTimeoutMillseconds = 1000;
                 foreach (var port in failedPorts)
                 {
                     try

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PellaRa.LineGene.Commons.Log;
 using PellaRa.LineGene.Communications;
 using Xunit;
@@ -54,6 +55,17 @@ namespace PellaRa.LineGene.Communications.Tests
             var packet = Assert.Single(packets);
             Assert.Equal('t', packet.Command);
             Assert.Equal(new byte[] { 0x09 }, packet.Body);
+        }
+
+        [Fact]
+        public void DecoderReadsTwoFramesThatArriveInOneWrite()
+        {
+            var packets = new List<Packet>();
+            var decoder = new PacketDecoder(LogManager.GetCurrentClassLogger(), 2);
+            decoder.SetPacketReceivedAction(packets.Add);
+            var second = new PacketEncoder(2).Encode(new Packet('t', new byte[] { 0x09 }));
+            decoder.Write(Frame41.Concat(second).ToArray());
+            Assert.Equal(new[] { (char)0x41, 't' }, packets.Select(x => x.Command));
         }
 
         [Fact]
