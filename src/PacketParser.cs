@@ -30,7 +30,7 @@ namespace PellaRa.LineGene.Communications
                 + packetDeserializer.ReadByte();
             item.TargetTemp = packetDeserializer.ReadUInt16() / 10.0;
             item.CoverState = (CoverState)packetDeserializer.ReadByte();
-            item.CycleCount = (int)packetDeserializer.ReadByte();
+            item.CycleCount = packetDeserializer.ReadByte();
             item.remainingTime = packetDeserializer.ReadByte()* 3600
                 + packetDeserializer.ReadByte()*60 
                 + packetDeserializer.ReadByte();

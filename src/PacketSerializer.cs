@@ -30,7 +30,7 @@ namespace PellaRa.LineGene.Communications
                 if (i < values.Length)
                     SerializedData.Add(values[i]);
                 else
-                    SerializedData.Add((byte)0);
+                    SerializedData.Add(0);
             }
         }
         public void WriteChar(char value)

@@ -63,7 +63,7 @@ namespace PellaRa.LineGene.Communications
                     break;
                 case 'o':
                     // 各种操作 <- 128 { 111 0 } （设置中 热盖保护开关变化）
-                    reply = new Packet(packet.Command, new byte[] { (byte)48 });
+                    reply = new Packet(packet.Command, new byte[] { 48 });
 
                     break;
                 case 'v':

@@ -109,7 +109,7 @@ namespace PellaRa.LineGene.Communications.Protocols
                 ps.Seek(CurrentOffset + 40 * allUserCount + allUserCount + i);
                 reSyncUser.IsRemembered= ps.ReadByte() == 1 ? true : false;
                 ps.Seek(CurrentOffset + 40 * allUserCount + 2 * allUserCount + i);
-                reSyncUser.UserType = (int)ps.ReadByte();
+                reSyncUser.UserType = ps.ReadByte();
                 // For n = 3 and i = 1, the permission for that user starts at CurrentOffset + 120
                 // + 9 + 2.
                 ps.Seek(CurrentOffset + 40 * allUserCount+ 3 * allUserCount + i*2);

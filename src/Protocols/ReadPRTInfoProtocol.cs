@@ -33,7 +33,7 @@ namespace PellaRa.LineGene.Communications.Protocols
             {
                 // Arguments are evaluated left to right, so the four bytes map to the constructor
                 // parameters in wire order.
-                var set = new Models.ProportionSet((double)ps.ReadByte(), (double)ps.ReadByte(), (double)ps.ReadByte(), (double)ps.ReadByte());
+                var set = new Models.ProportionSet(ps.ReadByte(), ps.ReadByte(), ps.ReadByte(), ps.ReadByte());
                 this.PRTInfo.Add(set);
             }
         }

@@ -59,19 +59,19 @@ namespace PellaRa.LineGene.Communications.Protocols
             // Only Manual gain sends 1; every other gain type sends 0.
             if (Experiment.Calibration.Gain.GainType == GainType.Manual)
             {
-                ps.WriteByte((byte)1);
+                ps.WriteByte(1);
             }
             else
             {
-                ps.WriteByte((byte)0);
+                ps.WriteByte(0);
             }
             for (int i = 0; i < 8; i++)
             {
-                ps.WriteByte((byte)0);
+                ps.WriteByte(0);
             }
             for (int i = 0; i < 8; i++)
             {
-                ps.WriteByte((byte)0);
+                ps.WriteByte(0);
             }
 
             byte[] samplingChannels2 = this.Experiment.GetSamplingChannels2();
