@@ -59,8 +59,7 @@ namespace PellaRa.LineGene.Communications.Protocols
         protected Packet CreatePacket(byte[] data)
         {
             // The enum value is cast to char and used as the packet command.
-            var protocol = (char)this.ProtocolType;
-            return new Packet(protocol, data);
+            return new Packet((char)this.ProtocolType, data);
         }
         /// <summary>
         /// 为当前协议创建数据报
@@ -72,8 +71,7 @@ namespace PellaRa.LineGene.Communications.Protocols
             var ps = new PacketSerializer();
             // The string is written at its own length, so "00" gives a 2-byte body.
             ps.WriteString(data, data.Length);
-            var p = this.CreatePacket(ps.GetSerializedData());
-            return p;
+            return this.CreatePacket(ps.GetSerializedData());
         }
         /// <summary>
         /// The check is exact. A reply that is longer or shorter than expected both throw

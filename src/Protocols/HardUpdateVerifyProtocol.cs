@@ -44,8 +44,7 @@ namespace PellaRa.LineGene.Communications.Protocols
             var ps = new PacketSerializer();
 
             ps.WriteByte(this.sum);
-            var p = this.CreatePacket(ps.GetSerializedData());
-            return p;
+            return this.CreatePacket(ps.GetSerializedData());
         }
         #endregion
     }

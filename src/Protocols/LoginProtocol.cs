@@ -75,9 +75,7 @@ namespace PellaRa.LineGene.Communications.Protocols
             {
                 ps.WriteString(allUsers[i].Permission, 2);
             }
-            var p = this.CreatePacket(ps.GetSerializedData());
-            
-            return p;
+            return this.CreatePacket(ps.GetSerializedData());
         }
         /// <summary>
         /// The reply is column-major after a 4-byte header (result, two skipped bytes, count). From

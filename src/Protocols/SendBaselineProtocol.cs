@@ -56,8 +56,7 @@ namespace PellaRa.LineGene.Communications.Protocols
                     ps.WriteUInt16(Baselines[kk][ii]);
                 }
             }
-            var p = this.CreatePacket(ps.GetSerializedData());
-            return p;
+            return this.CreatePacket(ps.GetSerializedData());
         }
         #endregion
     }

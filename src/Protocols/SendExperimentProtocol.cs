@@ -79,9 +79,7 @@ namespace PellaRa.LineGene.Communications.Protocols
             ps.WriteBytes(this.packetNo, 4, 0);
             ps.WriteBytes(this.fileLenth, 4, 0);
             ps.WriteBytes(this.fileContent,this.fileContent.Length, 0);
-            var p = this.CreatePacket(ps.GetSerializedData());
-
-            return p;
+            return this.CreatePacket(ps.GetSerializedData());
         }
         #endregion
     }

@@ -56,8 +56,7 @@ namespace PellaRa.LineGene.Communications.Protocols
 
             // 文件长度
             ps.WriteBytes(this.fileLenth, 4, 0);
-            var p = this.CreatePacket(ps.GetSerializedData());
-            return p;
+            return this.CreatePacket(ps.GetSerializedData());
         }
         #endregion
     }

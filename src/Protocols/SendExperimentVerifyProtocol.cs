@@ -47,8 +47,7 @@ namespace PellaRa.LineGene.Communications.Protocols
             // 校验和
             ps.WriteByte(this.sum);
 
-            var p = this.CreatePacket(ps.GetSerializedData());
-            return p;
+            return this.CreatePacket(ps.GetSerializedData());
         }
         #endregion
     }

@@ -67,9 +67,7 @@ namespace PellaRa.LineGene.Communications.Protocols
             // The content always goes into a 512-byte field, unlike the experiment transfer, which
             // writes the chunk at its own length.
             ps.WriteBytes(this.fileContent, 512, 0);
-            var p = this.CreatePacket(ps.GetSerializedData());
-
-            return p;
+            return this.CreatePacket(ps.GetSerializedData());
         }
         #endregion
     }
