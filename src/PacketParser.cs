@@ -52,7 +52,7 @@ namespace PellaRa.LineGene.Communications
             item.Flrs = new ushort[instFeature.PlateType.WellCount][];
             for (int i = 0; i < instFeature.PlateType.WellCount; ++i)
             {
-                item.Flrs[i] = new ushort[11];
+                item.Flrs[i] = new ushort[AppConsts.RawFlrCount];
                 for (int j = 0; j < AppConsts.RawFlrCount; ++j)
                     item.Flrs[i][j] = packetDeserializer.ReadUInt16();
             }
