@@ -55,7 +55,7 @@ namespace PellaRa.LineGene.Communications
         int _packetId;
         public readonly int DataLengthByteCount;
         private readonly Commons.Log.ILogger _logger;
-        private System.Action<Packet> _packetReceived;
+        private Action<Packet> _packetReceived;
         public long ReceivedByteCount { get; private set; }
         public PacketDecoder(Commons.Log.ILogger logger, int dataLengthByteCount)
         {

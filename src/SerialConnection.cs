@@ -9,7 +9,7 @@ namespace PellaRa.LineGene.Communications
     public class SerialConnection : AbstractConnection, IConnection
     {
         #region Fields
-        private System.IO.Ports.SerialPort _serialPort;
+        private SerialPort _serialPort;
         protected readonly ILogger logger = LogManager.GetCurrentClassLogger();
 
         public SerialConnection()
@@ -64,7 +64,7 @@ namespace PellaRa.LineGene.Communications
         public static string[] GetPortNames(string defaultPort)
         {
             //https://stackoverflow.com/questions/69482/how-to-get-available-serial-ports
-            var names = System.IO.Ports.SerialPort.GetPortNames();
+            var names = SerialPort.GetPortNames();
             if (names.Length == 0)
                 return names;
             if (!string.IsNullOrEmpty(defaultPort) && Array.IndexOf(names, defaultPort) >= 0)
@@ -75,7 +75,7 @@ namespace PellaRa.LineGene.Communications
                 nameList.Insert(0, defaultPort);
                 names = nameList.ToArray();
             }
-            return System.Linq.Enumerable.Distinct(names).ToArray();
+            return names.Distinct().ToArray();
         }
         public virtual void Open(InstrumentAddress address)
         {

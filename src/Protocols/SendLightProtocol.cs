@@ -18,12 +18,12 @@ namespace PellaRa.LineGene.Communications.Protocols
         private static ILogger logger = LogManager.GetCurrentClassLogger();
         #endregion
         #region Properties
-        public PellaRa.LineGene.Models.PlateType PlateType { get; set; }
-        public PellaRa.LineGene.Models.GainSetting GainSetting { get; set; }
+        public PlateType PlateType { get; set; }
+        public GainSetting GainSetting { get; set; }
 
-        public PellaRa.LineGene.Models.Experiment Experiment { get; set; }
+        public Experiment Experiment { get; set; }
 
-        public PellaRa.LineGene.Models.GainType RealGainType { get; set; }
+        public GainType RealGainType { get; set; }
         #endregion
 
         #region Constructor
