@@ -61,12 +61,12 @@ namespace PellaRa.LineGene.Communications.Protocols
             var ps = new PacketDeserializer(reply.Body);
             // The device echoes a 4-byte packet number. It is stored for the caller to match
             // against packetNo.
-            var packetNo = new Byte[4];
+            var echoedPacketNo = new Byte[4];
             for (int i = 0; i < 4; i++)
             {
-                packetNo[i] = ps.ReadByte();
+                echoedPacketNo[i] = ps.ReadByte();
             }
-            this.packetNoCallBack = packetNo;
+            this.packetNoCallBack = echoedPacketNo;
 
         }
         #endregion

@@ -50,12 +50,12 @@ namespace PellaRa.LineGene.Communications.Protocols
             var ps = new PacketDeserializer(reply.Body);
             // The 4-byte reply is the echoed packet number. The caller compares it with the number
             // that was sent.
-            var packetNo = new byte[4];
+            var echoedPacketNo = new byte[4];
             for (int i = 0; i < 4; i++)
             {
-                packetNo[i] = ps.ReadByte();
+                echoedPacketNo[i] = ps.ReadByte();
             }
-            this.packetNoCallBack = packetNo;
+            this.packetNoCallBack = echoedPacketNo;
         }
         #endregion
 
